@@ -1,0 +1,18 @@
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// Empty template behaviour with no effect.
+/// </summary>
+public class NewMonoBehaviourScript : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
