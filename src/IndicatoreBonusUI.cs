@@ -216,7 +216,7 @@ public class IndicatoreBonusUI : MonoBehaviour
     }
 
     // Mostra testo con offset fisso
-    public void MostraTesto(string testo, Transform target, Vector3 offsetExtra)
+    public void MostraTesto(string testo, Transform target, Vector3 offsetExtra = default)
     {
         if (!ritardoTerminato) return;
         targetGiocatore = target;
@@ -282,7 +282,7 @@ public class IndicatoreBonusUI : MonoBehaviour
     }
 
     // Metodo con offset extra
-    public void MostraNotificaPunteggio(float variazione, Transform target, Vector3 offsetExtra)
+    public void MostraNotificaPunteggio(float variazione, Transform target, Vector3 offsetExtra = default)
     {
         if (!ritardoTerminato) return;
         RiproduciSuonoPunteggio();
@@ -291,7 +291,7 @@ public class IndicatoreBonusUI : MonoBehaviour
     }
 
     // Metodo per il serbatoio vuoto
-    public void MostraSerbatoioVuoto(Transform target, Vector3 offsetExtra)
+    public void MostraSerbatoioVuoto(Transform target, Vector3 offsetExtra = default)
     {
         if (!ritardoTerminato) return;
         targetGiocatore = target;
