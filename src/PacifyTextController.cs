@@ -60,10 +60,8 @@ public class PacifyTextController : MonoBehaviour
             return;
         }
 
-        // Playback starts after 0.1 s. The coroutine below still runs on this frame.
+        // Playback starts after 0.1 s; PlayAudio then starts the fade, which waits for it to end.
         Invoke("PlayAudio", 0.1f);
-
-        StartCoroutine(FadeOutAfterAudio());
     }
 
     void PlayAudio()
@@ -71,6 +69,7 @@ public class PacifyTextController : MonoBehaviour
         if (audioSource.clip != null)
         {
             audioSource.Play();
+            StartCoroutine(FadeOutAfterAudio());
             Debug.Log("Audio riprodotto: " + audioSource.clip.name);
         }
     }
