@@ -108,7 +108,12 @@ namespace Example
                     case InputField f: text.Append(" field=\"").Append(f.text).Append('"'); break;
                     case Slider s: text.Append(string.Format(CultureInfo.InvariantCulture, " value={0:F1}", s.value)); break;
                     case SpriteRenderer r: text.Append(" sprite=").Append(r.sprite != null ? r.sprite.name : "none").Append(" color=").Append(r.color).Append(" order=").Append(r.sortingOrder); break;
-                    case Image i: text.Append(" color=").Append(i.color); break;
+                    case Image i:
+                        text.Append(" color=").Append(i.color);
+                        if (i.sprite != null) text.Append(" sprite=").Append(i.sprite.name);
+                        if (!i.enabled) text.Append(" (disabled)");
+                        break;
+                    case Selectable s when s.colors.normalColor != Color.white: text.Append(" tint=").Append(s.colors.normalColor); break;
                     case CanvasGroup g: text.Append(string.Format(CultureInfo.InvariantCulture, " alpha={0:F2}", g.alpha)); break;
                 }
             }

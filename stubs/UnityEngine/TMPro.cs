@@ -100,5 +100,7 @@ namespace TMPro
     public class TMP_Dropdown : Selectable
     {
         public int value;
+
+        public void SetValueWithoutNotify(int input) => value = input;
     }
 }

@@ -245,7 +245,7 @@ namespace UnityEngine.UI
         public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
     }
 
-    public class InputField : Selectable
+    public class InputField : Selectable, IPointerDownHandler
     {
         [Serializable]
         public class SubmitEvent : Events.UnityEvent<string> { }
@@ -262,6 +262,23 @@ namespace UnityEngine.UI
                 current = value ?? "";
                 if (textComponent != null) textComponent.text = current;
             }
+        }
+
+        public bool isFocused { get; private set; }
+
+        public void ActivateInputField() => isFocused = true;
+
+        /// <summary>Ends editing: a focused field loses focus and raises onEndEdit with its text.</summary>
+        public void DeactivateInputField()
+        {
+            if (!isFocused) return;
+            isFocused = false;
+            onEndEdit.Invoke(current);
+        }
+
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable()) ActivateInputField();
         }
     }
 
