@@ -41,6 +41,7 @@ namespace Example
                     Engine.SetKey(Key(arg), true);
                     Engine.Frame();
                     Engine.SetKey(Key(arg), false);
+                    Engine.Frame();
                     break;
                 case "wait": Engine.Run(Number(arg)); break;
                 case "click": PointerEvents.Send(Target(arg), PointerAction.Click, Vector2.zero); break;

@@ -66,7 +66,7 @@ namespace Tests
         public void ABlotPressedRightAfterTheLastOneGetsTheSpeedBonus()
         {
             using Play p = Game();
-            p.Do("wait 5", "tap X", "wait 0.02", "press X", "wait 1.5", "release X", "wait 0.05");
+            p.Do("wait 5", "tap X", "press X", "wait 1.5", "release X", "wait 0.05");
             Assert.Contains("BONUS VELOCITÀ TRA MACCHIE! intervallo=0.017s, bonus=1.00", p.Log);
             Assert.Contains("FAST!", p.Notices("P1"));
         }

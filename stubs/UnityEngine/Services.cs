@@ -289,6 +289,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => Engine.SceneOf(Engine.ActiveScene);
 
-        internal static void RaiseLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
+        internal static void RaiseLoaded(Scene scene) => Engine.Guard(() => sceneLoaded?.Invoke(scene, LoadSceneMode.Single));
     }
 }
