@@ -255,18 +255,14 @@ namespace Tests
         }
 
         [Fact]
-        public void G15_TheChosenColoursTintEachPlayer()
+        public void G15_TheColoursChosenInTheMenuTintEachPlayer()
         {
-            using Play p = Game();
-            var red = new Color(1f, 0f, 0f, 0.5f);
-            new GameObject("ColoriP1", typeof(ColorSelectionManager)).GetComponent<ColorSelectionManager>().availableColors[3] = red;
-            new GameObject("ColoriP2", typeof(ColorSelectionManagerP2)).GetComponent<ColorSelectionManagerP2>().availableColors[1] = Color.blue;
-            ColorSelectionManager.Instance.SelectColor(3);
-            ColorSelectionManagerP2.Instance.SelectColor(1);
+            using var p = new Play("MenuIniziale");
+            p.Do("wait 0.1", "click StartButton", "wait 0.1", "click PacifyButton", "wait 0.1", "click SelectColorP1_2", "click SelectColorP2_4");
             p.Do("scene piscgame", "wait 0.05");
-            Assert.Equal(Color.red, p.Get<SpriteRenderer>("Player1").color);
-            Assert.Equal(Color.red, p.Get<SpriteRenderer>("Player1/Cerchio1").color);
-            Assert.Equal(Color.blue, p.Get<SpriteRenderer>("Player2").color);
+            Assert.Equal(Example.Scenes.MenuColors[2], p.Get<SpriteRenderer>("Player1").color);
+            Assert.Equal(Example.Scenes.MenuColors[2], p.Get<SpriteRenderer>("Player1/Cerchio1").color);
+            Assert.Equal(Example.Scenes.MenuColors[4], p.Get<SpriteRenderer>("Player2").color);
         }
 
         [Fact]

@@ -236,6 +236,8 @@ namespace Tests
             Assert.True(map.ÈCalpestabile(new Vector2(0f, 0f)));
             Assert.False(map.ÈCalpestabile(new Vector2(4f, 0f)));
             Assert.False(map.ÈCalpestabile(new Vector2(8.5f, 0f)));
+            Assert.Equal("Terre:1", p.Get<TMP_Text>("TerreText").text);
+            Assert.Contains("Width:  16\n", p.Log.Replace("\r", ""));
         }
     }
 }
