@@ -71,7 +71,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public float aspect => (float)Screen.width / Screen.height;
@@ -119,33 +118,26 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; } = true;
-        public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
     }
 
     public sealed class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int frequency { get; private set; }
-        public int channels { get; private set; }
 
         /// <summary>A silent clip of the given number of samples.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+            => new AudioClip { name = name, length = (float)lengthSamples / frequency };
 
         /// <summary>A clip read from a file: a WAV header gives its length, a blank file is a silent clip of no length.</summary>
         internal static AudioClip FromFile(string file)
         {
             byte[] data = File.ReadAllBytes(file);
-            var clip = new AudioClip { name = Path.GetFileNameWithoutExtension(file), frequency = 44100, channels = 1 };
+            var clip = new AudioClip { name = Path.GetFileNameWithoutExtension(file) };
             if (data.Length >= 44 && data[0] == 'R' && data[1] == 'I' && data[2] == 'F' && data[3] == 'F')
             {
-                clip.channels = BitConverter.ToInt16(data, 22);
-                clip.frequency = BitConverter.ToInt32(data, 24);
                 int bytesPerSecond = BitConverter.ToInt32(data, 28);
                 clip.length = bytesPerSecond > 0 ? (float)(data.Length - 44) / bytesPerSecond : 0f;
-                clip.samples = (int)(clip.length * clip.frequency);
             }
             return clip;
         }
@@ -285,6 +277,5 @@ namespace UnityEngine
     public sealed class CanvasGroup : Component
     {
         public float alpha = 1f;
-        public bool interactable = true;
     }
 }

@@ -99,8 +99,6 @@ namespace UnityEngine
                 AddComponent(t);
         }
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => active;
 
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -183,8 +181,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
 
         public Transform transform => go.transform;
-
-        public string tag => go.tag;
 
         public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
 

@@ -27,7 +27,6 @@ namespace UnityEngine
         private static float scale = 1f;
 
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)scaled;
         public static double timeAsDouble => scaled;
         public static float unscaledTime => (float)unscaled;
@@ -39,7 +38,6 @@ namespace UnityEngine
         internal static void Advance(float seconds)
         {
             frameCount++;
-            unscaledDeltaTime = seconds;
             deltaTime = seconds * scale;
             unscaled += seconds;
             scaled += (double)seconds * scale;
@@ -49,7 +47,7 @@ namespace UnityEngine
         {
             scaled = unscaled = 0;
             scale = 1f;
-            deltaTime = unscaledDeltaTime = 0f;
+            deltaTime = 0f;
             frameCount = 0;
         }
     }
@@ -286,8 +284,6 @@ namespace UnityEngine.SceneManagement
             Engine.RequestLoad(sceneBuildIndex);
             return new AsyncOperation();
         }
-
-        public static Scene GetActiveScene() => Engine.SceneOf(Engine.ActiveScene);
 
         internal static void RaiseLoaded(Scene scene) => Engine.Guard(() => sceneLoaded?.Invoke(scene, LoadSceneMode.Single));
     }

@@ -92,9 +92,7 @@ namespace TMPro
             }
         }
 
-        public bool isFocused { get; private set; }
-
-        public void ActivateInputField() => isFocused = true;
+        public void ActivateInputField() { }
     }
 
     public class TMP_Dropdown : Selectable

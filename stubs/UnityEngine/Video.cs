@@ -26,9 +26,7 @@ namespace UnityEngine.Video
         private bool preparing;
         private double playStarted = -1;
 
-        public bool isPrepared { get; private set; }
-
-        public bool isPlaying => playStarted >= 0;
+        private bool isPrepared;
 
         /// <summary>A blank placeholder file holds no frames, so its length is zero.</summary>
         public double length { get; private set; }
