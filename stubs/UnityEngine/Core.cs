@@ -197,10 +197,8 @@ namespace UnityEngine
         public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, options);
 
         // Engine-side lifecycle of the stand-in's own components.
-        internal virtual void EngineAwake() { }
         internal virtual void EngineEnable() { }
         internal virtual void EngineDisable() { }
-        internal virtual void EngineDestroy() { }
         internal virtual bool EngineEnabled => true;
     }
 

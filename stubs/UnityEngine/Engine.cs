@@ -253,7 +253,6 @@ namespace UnityEngine
             if (!c.awoken)
             {
                 c.awoken = true;
-                Guard(c.EngineAwake);
                 Send(c, "Awake");
             }
             if (c.destroyed || !c.go.activeInHierarchy) return;
@@ -505,12 +504,7 @@ namespace UnityEngine
             else if (obj is Component c && !(c is Transform))
             {
                 Deactivate(c, true);
-                if (c.awoken)
-                {
-                    Send(c, "OnDestroy");
-                    Guard(c.EngineDestroy);
-                }
-                c.destroyed = true;
+                Finish(c);
                 c.go.components.Remove(c);
             }
             else
@@ -524,17 +518,17 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children.ToArray())
                 DestroyTree(child.gameObject);
             foreach (Component c in go.components.ToArray())
-            {
-                if (c.awoken)
-                {
-                    Send(c, "OnDestroy");
-                    Guard(c.EngineDestroy);
-                }
-                c.destroyed = true;
-                if (c is MonoBehaviour b) StopAllCoroutines(b);
-            }
+                Finish(c);
             go.destroyed = true;
             objects.Remove(go);
+        }
+
+        /// <summary>OnDestroy for a component that has woken; then it is gone, with its coroutines.</summary>
+        private static void Finish(Component c)
+        {
+            if (c.awoken) Send(c, "OnDestroy");
+            c.destroyed = true;
+            if (c is MonoBehaviour b) StopAllCoroutines(b);
         }
 
         internal static void DontDestroyOnLoad(Object target)
