@@ -95,7 +95,9 @@ namespace Example
 
             p1.AddComponent<ApplySelectedColor>().playerType = ApplySelectedColor.PlayerType.Player1;
             p2.AddComponent<ApplySelectedColor>().playerType = ApplySelectedColor.PlayerType.Player2;
-            p1.AddComponent<SimpleCameraBounds>();
+            // P1 is held 15% of the view inside each edge (x within 7.47, y within 4.2), before the
+            // map's edge; P2's clamp keeps its 5%, outside the map, so P2 wraps across the edges.
+            p1.AddComponent<SimpleCameraBounds>().margin = 0.15f;
             p2.AddComponent<ClampToCamera2D>().cam = cam;
 
             // Spawn points.

@@ -49,7 +49,7 @@ namespace Example
                 case "up": PointerEvents.Send(Target(arg), PointerAction.Up, Vector2.zero); break;
                 case "hover": PointerEvents.Send(Target(arg), PointerAction.Hover, Vector2.zero); break;
                 case "drag": PointerEvents.Send(Target(arg), PointerAction.Drag, new Vector2(Number(words[2]), Number(words[3]))); break;
-                case "send": Send(Target(arg), words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null); break;
+                case "send": Send(arg, words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null); break;
                 case "show": Console.Write(Show()); break;
                 case "scene": Engine.LoadScene(arg); break;
                 case "quit": Application.Quit(); break;
@@ -63,23 +63,48 @@ namespace Example
 
         private static GameObject Target(string name) => GameObject.Find(name) ?? throw new ArgumentException("no active object " + name);
 
-        /// <summary>Calls a public method on the object's scripts, as a wired UI event or a context-menu entry does.</summary>
-        private static void Send(GameObject target, string method, string arg)
+        /// <summary>
+        /// Calls a public method on the object's scripts, as a wired UI event or a context-menu entry does,
+        /// or on a static class of the game's scripts when no active object has that name; prints what it returns.
+        /// </summary>
+        private static void Send(string name, string method, string arg)
         {
+            GameObject target = GameObject.Find(name);
+            Type type = target == null ? typeof(PlayerColorManager).Assembly.GetType(name) : null;
+            if (target == null && type == null) throw new ArgumentException("no active object or script class " + name);
+            object[] owners = target != null ? target.GetComponents<MonoBehaviour>() : new object[] { null };
             int calls = 0;
-            foreach (MonoBehaviour b in target.GetComponents<MonoBehaviour>())
+            foreach (object b in owners)
             {
-                foreach (MethodInfo m in b.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
+                BindingFlags flags = BindingFlags.Public | (b == null ? BindingFlags.Static : BindingFlags.Instance);
+                foreach (MethodInfo m in (type ?? b.GetType()).GetMethods(flags))
                 {
                     ParameterInfo[] ps = m.GetParameters();
                     if (m.Name != method || ps.Length != (arg == null ? 0 : 1)) continue;
-                    object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, ps[0].ParameterType, CultureInfo.InvariantCulture) };
-                    Engine.Guard(() => m.Invoke(b, args));
+                    object[] args = arg == null ? null : new[] { Argument(arg, ps[0].ParameterType) };
+                    object result = null;
+                    Engine.Guard(() => result = m.Invoke(b, args));
+                    if (m.ReturnType != typeof(void)) Console.WriteLine(result);
                     calls++;
                     break;
                 }
             }
-            if (calls == 0) throw new ArgumentException(target.name + " has no public " + method);
+            if (calls == 0) throw new ArgumentException(name + " has no public " + method);
+        }
+
+        /// <summary>A typed argument: a number, a word, or a Vector2 written X,Y.</summary>
+        private static object Argument(string text, Type type)
+        {
+            try
+            {
+                if (type != typeof(Vector2)) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                string[] xy = text.Split(',');
+                return new Vector2(Number(xy[0]), Number(xy[1]));
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is IndexOutOfRangeException)
+            {
+                throw new ArgumentException("not a " + type.Name + ": " + text);
+            }
         }
 
         /// <summary>Each active object of the loaded scenes with its position and what it shows.</summary>

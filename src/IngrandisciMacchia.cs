@@ -193,7 +193,7 @@ public class IngrandisciMacchia : StateMachineBehaviour
         private bool PosizioneGiaMarcataP1(Vector3 posizione)
         {
             // Exact Vector3 equality keys the lookup, so positions that differ even slightly are
-            // treated as separate spots.
-            return macchiePosizionateP1.ContainsKey(posizione);
+            // treated as separate spots; a spot whose stain is gone (an earlier round's) is free.
+            return macchiePosizionateP1.TryGetValue(posizione, out GameObject esistente) && esistente != null;
         }
 }

@@ -184,6 +184,7 @@ public class IngrandisciMacchiaP2 : StateMachineBehaviour
     // Controlla se le posizioni sono uguali (se non ci sono macchie sovrapposte)
     private bool PosizioneGiaMarcataP2(Vector3 posizione)
     {
-        return macchiePosizionateP2.ContainsKey(posizione);
+        // A spot whose stain is gone (an earlier round's) is free.
+        return macchiePosizionateP2.TryGetValue(posizione, out GameObject esistente) && esistente != null;
     }
 }

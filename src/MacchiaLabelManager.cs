@@ -205,6 +205,8 @@ public class MacchiaLabelManager : MonoBehaviour
     public void RegisterMacchia(Vector3 pos, float radius, int playerIdx)
     {
         string playerName = NomeTerre[playerIdx];
+        // The groups of an earlier round went with their labels when that scene was unloaded.
+        groups.RemoveAll(g => g.textGO == null);
 
         MacchiaGroup foundGroup = null;
         foreach (MacchiaGroup group in groups)

@@ -63,6 +63,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondRoundInTheSameSessionMarksTheFirstRoundsSpotsAgain()
+        {
+            using Play p = Game();
+            for (int round = 1; round <= 2; round++)
+            {
+                if (round == 2) p.Do("scene piscgame", "wait 0.2");
+                p.Do("send SpawnManager SpawnInPuntoSpecifico 2").Hold("X", 1.5f);
+                p.Do("send SpawnManager SpawnInPuntoSpecifico 3").Hold("Space", 1.5f);
+            }
+            Assert.True(p.Score("Player1") > 0f);
+            Assert.True(p.Score("Player2") > 0f);
+            Assert.Equal(2, All("MacchiaSprite(Clone)").Length);
+            string[] labels = All("EtichettaTerra(Clone)").Select(l => l.GetComponent<TMP_Text>().text).ToArray();
+            Assert.Equal(new[] { "Player 1", "Player 2" }, labels);
+        }
+
+        [Fact]
         public void ABlotPressedRightAfterTheLastOneGetsTheSpeedBonus()
         {
             using Play p = Game();

@@ -15,12 +15,12 @@ namespace Tests
         public void G1_MoveStopsAtTheBlockWrapsAtTheEdgeAndTheJoystickMovesP2()
         {
             using Play p = Game();
-            p.Do("press A", "wait 1.5");
-            Assert.True(p.Get<Animator>("Player1").GetBool("correndoSX"));
-            p.Do("release A", "wait 0.05");
-            Assert.False(p.Get<Animator>("Player1").GetBool("correndoSX"));
+            p.Do("press LeftArrow", "wait 1.5");
+            Assert.True(p.Get<Animator>("Player2").GetBool("correndoSX"));
+            p.Do("release LeftArrow", "wait 0.05");
+            Assert.False(p.Get<Animator>("Player2").GetBool("correndoSX"));
             // 9 units left of x 0.03 is past the edge at -8: wrapped to 7.03.
-            Assert.Equal(7.03f, p.Pos("Player1").x, 2);
+            Assert.Equal(7.03f, p.Pos("Player2").x, 2);
             p.Do("press UpArrow", "wait 0.8", "release UpArrow");
             Assert.InRange(p.Pos("Player2").y, -4.5f, -4f);
 
@@ -246,12 +246,10 @@ namespace Tests
         public void G14_PlayersAreHeldInsideTheCameraView()
         {
             using Play p = Game();
-            Camera.main.orthographicSize = 2f;
-            p.Do("send SpawnManager SpawnInPuntoSpecifico 2", "wait 0.05");
-            // View 7.1 x 4 units; margins of 5% leave x within 3.2 and y within 1.8.
-            Assert.Equal(3.2f, p.Pos("Player1").x, 2);
-            Assert.Equal(-1.8f, p.Pos("Player1").y, 2);
-            Assert.True((p.Pos("Player1") - p.Pos("Player2")).magnitude < 0.01f);
+            p.Do("press A", "wait 1.5", "release A", "press W", "wait 1", "release W", "wait 0.05");
+            // The view is 21.3 x 12 units; P1's margin of 15% holds it at x -7.47, y 4.2, inside the 16 x 9 map.
+            Assert.Equal(-7.47f, p.Pos("Player1").x, 2);
+            Assert.Equal(4.2f, p.Pos("Player1").y, 2);
         }
 
         [Fact]

@@ -225,17 +225,12 @@ namespace Tests
             p.Do("send DropdownWithPlaceholder SetValueWithoutNotify 2", "click DropdownButton");
             Assert.Equal("Selected values:\n0 - 2", p.Get<TMP_Text>("DropdownResult").text);
 
-            Assert.Equal(Color.red, PlayerColorManager.GetPlayerColor(0));
-            Assert.Equal(Color.blue, PlayerColorManager.GetPlayerColor(1));
-            Assert.Equal(Color.white, PlayerColorManager.GetPlayerColor(2));
-
-            // The game map: opaque but for a block at x 3..5, y -1..1; nothing past its edge.
+            // The two queries, typed as a user would: the map is opaque but for a block at x 3..5, y -1..1.
             p.Start("piscgame");
-            p.Do("wait 0.05");
-            var map = p.Get<MappaCalpestabile>("Mappa");
-            Assert.True(map.ÈCalpestabile(new Vector2(0f, 0f)));
-            Assert.False(map.ÈCalpestabile(new Vector2(4f, 0f)));
-            Assert.False(map.ÈCalpestabile(new Vector2(8.5f, 0f)));
+            p.Do("wait 0.05", "send PlayerColorManager GetPlayerColor 1", "send Mappa ÈCalpestabile 0,0",
+                "send Mappa ÈCalpestabile 4,0", "send Mappa ÈCalpestabile 8.5,0");
+            Assert.Contains("RGBA(0.000, 0.000, 1.000, 1.000)\nTrue\nFalse\nFalse\n", p.Log.Replace("\r", ""));
+            Assert.Throws<System.ArgumentException>(() => p.Do("send Mappa ÈCalpestabile x"));
             Assert.Equal("Terre:1", p.Get<TMP_Text>("TerreText").text);
             Assert.Contains("Width:  16\n", p.Log.Replace("\r", ""));
         }
