@@ -227,9 +227,11 @@ namespace Tests
 
             // The two queries, typed as a user would: the map is opaque but for a block at x 3..5, y -1..1.
             p.Start("piscgame");
-            p.Do("wait 0.05", "send PlayerColorManager GetPlayerColor 1", "send Mappa ÈCalpestabile 0,0",
-                "send Mappa ÈCalpestabile 4,0", "send Mappa ÈCalpestabile 8.5,0");
-            Assert.Contains("RGBA(0.000, 0.000, 1.000, 1.000)\nTrue\nFalse\nFalse\n", p.Log.Replace("\r", ""));
+            p.Do("wait 0.05", "send PlayerColorManager GetPlayerColor 0", "send PlayerColorManager GetPlayerColor 1",
+                "send PlayerColorManager GetPlayerColor 2", "send Mappa ÈCalpestabile 0,0", "send Mappa ÈCalpestabile 4,0",
+                "send Mappa ÈCalpestabile 8.5,0");
+            Assert.Contains("RGBA(1.000, 0.000, 0.000, 1.000)\nRGBA(0.000, 0.000, 1.000, 1.000)\nRGBA(1.000, 1.000, 1.000, 1.000)\nTrue\nFalse\nFalse\n",
+                p.Log.Replace("\r", ""));
             Assert.Throws<System.ArgumentException>(() => p.Do("send Mappa ÈCalpestabile x"));
             Assert.Equal("Terre:1", p.Get<TMP_Text>("TerreText").text);
             Assert.Contains("Width:  16\n", p.Log.Replace("\r", ""));
