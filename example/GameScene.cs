@@ -12,9 +12,8 @@ namespace Example
         internal const float PixelsPerUnit = 10f;
 
         // Both players walk 6 units a second: a physics step of 0.02 s moves 0.12, the predicted
-        // point of a frame is 0.1 ahead. Spawn point 0 lies 0.11 past a whole number of steps from
-        // the left and top edges, so the step that reaches those edges crosses them; PlayerWrap then
-        // wraps the player before the controller's check, which refuses any point off the map.
+        // point of a frame is 0.1 ahead. The controllers let a step off the map through, and
+        // PlayerWrap or the controller's own wrap takes the player to the other side.
         private const float PlayerSpeed = 6f;
         private static readonly Vector3[] SpawnPoints =
         {

@@ -459,19 +459,17 @@ public class IndicatoreBonusUI : MonoBehaviour
     private System.Collections.IEnumerator MostraConOffset(float variazione, Vector3 offsetExtra)
     {
         // The extra offset is applied to the shared field, used synchronously by MostraNotifica,
-        // and put back one frame later.
-        Vector3 offsetOriginale = offsetDalGiocatore;
+        // and taken off one frame later, so calls in the same frame leave the base unchanged.
         offsetDalGiocatore += offsetExtra;
         MostraNotifica(variazione);
         yield return null;
-        offsetDalGiocatore = offsetOriginale;
+        offsetDalGiocatore -= offsetExtra;
     }
 
     private System.Collections.IEnumerator MostraTestoConOffset(string testo, Vector3 offsetExtra)
     {
         // The offset is changed before the early exit below. The restore at the end runs only when
         // the coroutine reaches it.
-        Vector3 offsetOriginale = offsetDalGiocatore;
         offsetDalGiocatore += offsetExtra;
 
         if (!ritardoTerminato) yield break;
@@ -489,12 +487,11 @@ public class IndicatoreBonusUI : MonoBehaviour
         }
 
         yield return null;
-        offsetDalGiocatore = offsetOriginale;
+        offsetDalGiocatore -= offsetExtra;
     }
 
     private System.Collections.IEnumerator MostraTestoVuotoConOffset(Vector3 offsetExtra)
     {
-        Vector3 offsetOriginale = offsetDalGiocatore;
         offsetDalGiocatore += offsetExtra;
 
         if (!ritardoTerminato) yield break;
@@ -522,7 +519,7 @@ public class IndicatoreBonusUI : MonoBehaviour
         }
 
         yield return null;
-        offsetDalGiocatore = offsetOriginale;
+        offsetDalGiocatore -= offsetExtra;
     }
 
     private GameObject CreaNotifica(float variazione)
@@ -545,7 +542,7 @@ public class IndicatoreBonusUI : MonoBehaviour
         else
         {
             notifica = new GameObject("NotificaPunteggio");
-            notifica.transform.SetParent(transform);
+            notifica.transform.SetParent(transform, false);
             RectTransform rect = notifica.AddComponent<RectTransform>();
             rect.sizeDelta = new Vector2(300, 60);
             testo = notifica.AddComponent<TextMeshProUGUI>();
@@ -599,7 +596,7 @@ public class IndicatoreBonusUI : MonoBehaviour
         else
         {
             notifica = new GameObject("NotificaTesto");
-            notifica.transform.SetParent(transform);
+            notifica.transform.SetParent(transform, false);
             RectTransform rect = notifica.AddComponent<RectTransform>();
             rect.sizeDelta = new Vector2(300, 60);
             testo = notifica.AddComponent<TextMeshProUGUI>();

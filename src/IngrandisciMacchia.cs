@@ -120,7 +120,8 @@ public class IngrandisciMacchia : StateMachineBehaviour
                 else
                 {
                     // Controlla se la nuova macchia è più grande di quella già esistente
-                    if (finalScale.magnitude > macchiePosizionateP1[spawnPosition].transform.localScale.magnitude)
+                    // (la scala salvata comprende l'ingrandimento fisso di 0.16 per asse)
+                    if ((finalScale + (Vector3.one * 0.8f * 0.2f)).magnitude > macchiePosizionateP1[spawnPosition].transform.localScale.magnitude)
                     {
                         Debug.Log("Player 1 - Nuova macchia più grande, sovrascrivo la precedente.");
                         // Destroys the old stain and creates the new one, which is then drawn

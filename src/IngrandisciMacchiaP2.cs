@@ -114,7 +114,8 @@ public class IngrandisciMacchiaP2 : StateMachineBehaviour
             else
             {
                 // Controllo se la nuova macchia è più grande di quella già esistente
-                if (finalScale.magnitude > macchiePosizionateP2[spawnPosition].transform.localScale.magnitude)
+                // (la scala salvata comprende l'ingrandimento fisso di 0.16 per asse)
+                if ((finalScale + (Vector3.one * 0.8f * 0.2f)).magnitude > macchiePosizionateP2[spawnPosition].transform.localScale.magnitude)
                 {
                     Debug.Log("Player 2 - Nuova macchia più grande, sovrascrivo la precedente.");
                     SovrascriviMacchiaP2(spawnPosition);

@@ -52,11 +52,12 @@ public class LeaderboardManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Deletes only the saved key; the in-memory list is untouched, and the next AddRecord writes
-    /// the old records back.
+    /// Deletes the saved key and the in-memory list, so the old records are neither shown nor
+    /// written back.
     /// </summary>
     public void ResetLeaderboardOvunque()
     {
+        records.Clear();
         PlayerPrefs.DeleteKey(SAVE_KEY);
         PlayerPrefs.Save();
         Debug.Log("Leaderboard resettata.");

@@ -425,7 +425,7 @@ public class marcata : MonoBehaviour
 
                 // The isGenerating check stops a second press from starting a second coroutine
                 // while one is running.
-                macchiaAnimator.SetBool("macchiando", true);
+                macchiaAnimator?.SetBool("macchiando", true);
                 tempoInizioPressione = Time.time; // Registra quando abbiamo iniziato
                 StartCoroutine(GenerateMacchiaWithDelay());
             }
@@ -434,10 +434,10 @@ public class marcata : MonoBehaviour
             if (isReleased)
             {
                 // A release before the blot exists (within the first second) only cancels; no
-                // liquid is consumed.
-                if (isExpanding)
+                // liquid is consumed. A blot held at its cap is no longer expanding but still exists.
+                if (isExpanding || currentMacchia != null)
                 {
-                    macchiaAnimator.SetBool("macchiando", false);
+                    macchiaAnimator?.SetBool("macchiando", false);
 
                     // Ferma l'espansione e mantiene la macchia
                     isExpanding = false;
@@ -455,15 +455,18 @@ public class marcata : MonoBehaviour
                         SetLivelloLiquido(livelloDaSottrarre);
                         Debug.Log($"Player {playerIndex} - Consumo liquido alla fine pressione: " + scaleAtten.ToString());
                     }
+                    currentMacchia = null;
 
                     StopParticles();
                 }
                 else
                 {
-                    macchiaAnimator.SetBool("macchiando", false);
+                    macchiaAnimator?.SetBool("macchiando", false);
 
-                    // Se stiamo ancora caricando (non ancora espandendo)
+                    // Se stiamo ancora caricando (non ancora espandendo): la macchia in attesa non nasce
                     isGenerating = false;
+                    StopAllCoroutines();
+                    StopParticles();
                 }
             }
 
@@ -492,8 +495,7 @@ public class marcata : MonoBehaviour
 
     /// <summary>
     /// Two 0.5 s waits: the hold is checked after the first, and the blot appears after the second.
-    /// A release between them clears isGenerating, yet the blot is still created and starts
-    /// expanding.
+    /// A release before the blot appears stops this coroutine and the particles.
     /// </summary>
     IEnumerator GenerateMacchiaWithDelay()
     {
@@ -758,12 +760,12 @@ public class marcata : MonoBehaviour
             if (distanza < sommaRaggi)
             {
                 float areaSovrapposizione = CalcolaAreaIntersezione(nuovoRaggio, macchiaEsistente.raggio, distanza);
-                // Only the non-penalised share of each intersection is removed: with
+                // The penalised share of each intersection is removed: with
                 // penalitaSovrapposizione 0.5, half of the shared area. Overlaps with several
                 // blots add up, and the result can drop below zero before the clamp.
-                areaSovrapposta += areaSovrapposizione * (1f - penalitaSovrapposizione);
+                areaSovrapposta += areaSovrapposizione * penalitaSovrapposizione;
 
-                Debug.Log($"Player {playerIndex} - Sovrapposizione rilevata: area persa={areaSovrapposizione * (1f - penalitaSovrapposizione):F2}");
+                Debug.Log($"Player {playerIndex} - Sovrapposizione rilevata: area persa={areaSovrapposizione * penalitaSovrapposizione:F2}");
             }
         }
 

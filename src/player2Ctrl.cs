@@ -119,6 +119,9 @@ public class player2Ctrl : MonoBehaviour
         {
             // Clearing velocity keeps the Rigidbody2D from drifting while input is disabled.
             rb.linearVelocity = Vector2.zero;
+            // Il rilascio della marca vale anche a input disabilitato
+            if (Input.GetKeyUp(tastoMarca))
+                StopMarca();
             return;
         }
 
@@ -352,11 +355,11 @@ public class player2Ctrl : MonoBehaviour
         int px = Mathf.FloorToInt(normX * calpestabileMap.width);
         int py = Mathf.FloorToInt(normY * calpestabileMap.height);
 
-        // Points outside the background are not walkable, so a step that leaves the bounds is
-        // blocked before the wrap code runs.
+        // Points outside the background are walkable, so a step that leaves the bounds reaches
+        // the wrap code.
         if (px < 0 || py < 0 || px >= calpestabileMap.width || py >= calpestabileMap.height)
         {
-            return false;
+            return true;
         }
 
         // calpestabile se il canale ALPHA non e' trasparente

@@ -101,6 +101,9 @@ public class playerCtrl : MonoBehaviour
         if (!inizializzato || !abilitaInput)
         {
             rb.linearVelocity = Vector2.zero;
+            // Il rilascio della marca vale anche a input disabilitato
+            if (Input.GetKeyUp(tastoMarca))
+                StopMarca();
             return;
         }
 
@@ -296,10 +299,11 @@ public class playerCtrl : MonoBehaviour
         int px = Mathf.FloorToInt(normX * calpestabileMap.width);
         int py = Mathf.FloorToInt(normY * calpestabileMap.height);
 
-        // Points outside the background count as non-walkable.
+        // Points outside the background count as walkable, so the wrap-around in Update takes the
+        // player to the opposite edge.
         if (px < 0 || py < 0 || px >= calpestabileMap.width || py >= calpestabileMap.height)
         {
-            return false;
+            return true;
         }
 
         return (calpestabileMap.GetPixel(px, py).a > 0.1f);

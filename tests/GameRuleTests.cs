@@ -80,6 +80,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ALargerBlotAtTheSameSpotReplacesTheSmallerStain()
+        {
+            using Play p = Game();
+            p.Hold("X", 0.5f).Hold("X", 2f).Hold("Space", 0.5f).Hold("Space", 2f);
+            // Reached scale 0.4 plus the fixed 0.16 of every stain.
+            Assert.All(All("MacchiaSprite(Clone)"), s => Assert.Equal(0.56f, s.transform.localScale.x, 2));
+            Assert.Equal(2, All("MacchiaSprite(Clone)").Length);
+        }
+
+        [Fact]
         public void ABlotPressedRightAfterTheLastOneGetsTheSpeedBonus()
         {
             using Play p = Game();
@@ -115,6 +125,18 @@ namespace Tests
             p.Hold("X", 0.7f);
             Assert.Equal(500f, p.Get<Slider>("SerbatoioP1").value);
             Assert.Contains("Particelle(Clone)", p.Show());
+            // The blot that was waiting is never made.
+            p.Do("wait 1");
+            Assert.Null(p.Find("Macchia"));
+        }
+
+        [Fact]
+        public void AReleaseOfABlotHeldAtItsCapConsumesTheLiquid()
+        {
+            using Play p = Game();
+            p.Get<marcata>("Player1").raggioMassimo = 0.1f;
+            p.Hold("X", 2f);
+            Assert.Equal(498f, p.Get<Slider>("SerbatoioP1").value, 1);
         }
 
         private static string RGBA(Color c) => c.ToString();

@@ -23,6 +23,9 @@ namespace Tests
             Assert.Equal(7.03f, p.Pos("Player2").x, 2);
             p.Do("press UpArrow", "wait 0.8", "release UpArrow");
             Assert.InRange(p.Pos("Player2").y, -4.5f, -4f);
+            // From any point the step off the map is let through and wraps: 9 units left of x -4 is 3.
+            p.Do("send SpawnManager SpawnInPuntoSpecifico 1").Hold("LeftArrow", 1.5f);
+            Assert.Equal(3f, p.Pos("Player2").x, 1);
 
             p.Do("send SpawnManager SpawnInPuntoSpecifico 0", "press D", "wait 1", "release D");
             // The transparent block starts at x 3: the step whose predicted point enters it is refused.
@@ -93,6 +96,8 @@ namespace Tests
             Assert.Contains("FUSION!", p.Notices("P1"));
             Assert.Contains("BONUS FUSIONE RICEVUTO! +5.00", p.Log);
             Assert.True(p.Score("Player1") - before > 5f);
+            // The bonus notice's extra offset and the score notice came in one frame: the base is back.
+            Assert.True(p.Get<IndicatoreBonusUI>("IndicatoreBonusP1").offsetDalGiocatore == new Vector3(0f, 40f, 0f));
         }
 
         [Fact]
@@ -175,6 +180,8 @@ namespace Tests
             p.Start("piscgame");
             p.Do("wait 0.05", "send LeaderboardP1 Show");
             Assert.Equal("Player 1", p.Row("P1", 0, "Nome").text);
+            p.Do("send LeaderboardManager ResetLeaderboardOvunque");
+            Assert.Empty(LeaderboardManager.Instance.GetTopRecords());
         }
 
         [Fact]
