@@ -7,7 +7,7 @@ namespace Example
 {
     public static partial class Scenes
     {
-        /// <summary>Desktop splash: the intro video from Assets/intro, then the menu; a skip button.</summary>
+        /// <summary>Desktop splash: the intro video from StreamingAssets, then the menu; a skip button.</summary>
         public static void Splash()
         {
             Build.MainCamera();

@@ -25,7 +25,7 @@ public class IntroAudioBlocker : MonoBehaviour
         }
 
         // Keeps this object, and so its AudioSource, alive after the scene switch so the intro
-        // keeps playing.
+        // keeps playing; it is destroyed when the clip ends.
         DontDestroyOnLoad(gameObject);
 
         audioSource = gameObject.AddComponent<AudioSource>();
@@ -35,6 +35,7 @@ public class IntroAudioBlocker : MonoBehaviour
         // position.
         audioSource.spatialBlend = 0f;
         audioSource.Play();
+        Destroy(gameObject, introAudio.length);
 
         // Carica immediatamente la scena successiva in background
         LoadNextSceneAsync();

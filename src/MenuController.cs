@@ -150,7 +150,8 @@ public class MenuController : MonoBehaviour
         index = buttonIndex;
         eventSystem.SetSelectedGameObject(buttons[index].gameObject);
         UpdateHighlightAndSprite();
-        Activate();
+        // The Button has already run its own onClick on this click.
+        Activate(false);
     }
 
     void Move(int dir)
@@ -172,7 +173,7 @@ public class MenuController : MonoBehaviour
             // highlights must be at least as long as buttons, or this throws.
             highlights[i].enabled = (i == index);
 
-            if (ignoreSprite[i])
+            if (i < ignoreSprite.Length && ignoreSprite[i])
             {
                 buttons[i].image.color = (i == index) ? hoverColor : normalColor;
             }
@@ -196,13 +197,14 @@ public class MenuController : MonoBehaviour
         }
     }
 
-    void Activate()
+    void Activate(bool invokeClick = true)
     {
         // Buttons that use tint instead of sprites never take the activated sprite.
         if (!ignoreSprite[index])
             activatedIndex = index;
 
-        buttons[index].onClick.Invoke();
+        if (invokeClick)
+            buttons[index].onClick.Invoke();
 
         // The whole root menu is hidden after any activation, after the button's own handler has
         // run.

@@ -179,13 +179,13 @@ public class SelectNameManager : MonoBehaviour
 
         if (currentState == InputState.WaitingForPlayer1)
         {
-            // Each player confirms with a key on their own side; Return and keypad Enter work for
-            // both.
-            confirmPressed = Input.GetKeyDown(KeyCode.X) || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
+            // Without the virtual keyboard the field takes typed text, so X and Space are part of
+            // the name; Return and keypad Enter confirm for both players.
+            confirmPressed = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
         }
         else if (currentState == InputState.WaitingForPlayer2)
         {
-            confirmPressed = Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
+            confirmPressed = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
         }
 
         if (confirmPressed)

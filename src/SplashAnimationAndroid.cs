@@ -20,7 +20,7 @@ public class SplashAnimationAndroid : MonoBehaviour
         videoPlayer.targetCamera = Camera.main;
 
         string path = Path.Combine(Application.streamingAssetsPath, "video.mp4");
-        if (!path.StartsWith("file://"))
+        if (!path.Contains("://"))
         {
             path = "file://" + path;
         }

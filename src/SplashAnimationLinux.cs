@@ -10,9 +10,9 @@ public class SplashAnimationLinux : MonoBehaviour
 
     void Start()
     {
-        // This path is relative to the working directory and points into Assets, which exists only
-        // when run from the project folder.
-        string path = "Assets/intro/intro_vertical_vp8.webm";
+        // StreamingAssets is copied as plain files into a build, so the path holds wherever the game
+        // is launched from.
+        string path = Path.Combine(Application.streamingAssetsPath, "intro_vertical_vp8.webm");
         if (!System.IO.File.Exists(path))
         {
             Debug.LogError("Video non trovato: " + path);

@@ -33,6 +33,9 @@ public class TwoPlayerMenu : MonoBehaviour
 
     void Update()
     {
+        // A keyboard opened this frame does not read the key that opened it as a move.
+        bool p1WasTyping = p1Typing, p2WasTyping = p2Typing;
+
         // MENU
         if (!p1Typing && !p2Typing && menuButtons.Length > 0)
         {
@@ -65,7 +68,7 @@ public class TwoPlayerMenu : MonoBehaviour
         }
 
         // PLAYER 1 KEYBOARD
-        if (p1Typing && keyboard1Buttons.Length > 0)
+        if (p1WasTyping && keyboard1Buttons.Length > 0)
         {
             // While typing, W/S and the arrows drive the on-screen keys rather than the menu,
             // because the menu block above is skipped.
@@ -74,7 +77,7 @@ public class TwoPlayerMenu : MonoBehaviour
         }
 
         // PLAYER 2 KEYBOARD
-        if (p2Typing && keyboard2Buttons.Length > 0)
+        if (p2WasTyping && keyboard2Buttons.Length > 0)
         {
             HandleKeyboardInput(player2Input, keyboard2Buttons, ref p2Typing, ref p2KeyIndex,
                 KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.X);

@@ -284,13 +284,13 @@ public class VirtualKeyboard : MonoBehaviour
     }
 
     /// <summary>
-    /// The row is clamped first, then the column is clamped to the new row's length. Moving from a
-    /// ten-key row onto the five-key special row lands on its last key.
+    /// The row is clamped first, then the column is clamped to the new row's shown keys. Moving from
+    /// a ten-key row onto the five-key special row lands on its last key.
     /// </summary>
     void Move(int r, int c)
     {
         currentRow = Mathf.Clamp(currentRow + r, 0, keyGrid.Count - 1);
-        currentCol = Mathf.Clamp(currentCol + c, 0, keyGrid[currentRow].Count - 1);
+        currentCol = Mathf.Clamp(currentCol + c, 0, keyGrid[currentRow].Count(b => b.gameObject.activeSelf) - 1);
         lastNavTime = Time.time;
         UpdateSelection();
     }
@@ -814,8 +814,8 @@ public class VirtualKeyboard : MonoBehaviour
         if (!targetInput) return;
         
         // The limit is compared against the string length in UTF-16 units, the same unit Backspace
-        // removes.
-        if (targetInput.text.Length >= targetInput.characterLimit)
+        // removes; a limit of zero means no limit.
+        if (targetInput.characterLimit > 0 && targetInput.text.Length >= targetInput.characterLimit)
         {
             return;
         }
@@ -990,7 +990,7 @@ public class VirtualKeyboard : MonoBehaviour
     {
         if (!targetInput) return;
         
-        if (targetInput.text.Length >= targetInput.characterLimit)
+        if (targetInput.characterLimit > 0 && targetInput.text.Length >= targetInput.characterLimit)
         {
             return;
         }

@@ -99,6 +99,10 @@ namespace Tests
             p.Do("press D", "wait 3", "release D", "press S", "wait 1.2", "release S", "tap X", "wait 0.05");
             Assert.NotNull(p.Find("Player2Instruction"));
             Assert.Equal("", MenuSteps.NameField);
+
+            // Right along the seven-letter row stops on its last shown key, m.
+            p.Do("tap DownArrow", "wait 0.3", "tap DownArrow", "wait 0.3", "press RightArrow", "wait 3", "release RightArrow", "tap Space", "wait 0.05");
+            Assert.Equal("M", MenuSteps.NameField);
         }
 
         [Fact]
@@ -189,7 +193,7 @@ namespace Tests
         public void TwoPlayerMenu_WhileOneTypesTheMenuAndTheOtherKeyboardWait_ReopeningClearsTheField()
         {
             using var p = new Play("TwoPlayerMenu");
-            p.Do("wait 0.1", "tap A", "wait 0.05", "tap D", "wait 0.05", "tap Space", "wait 0.05", "tap LeftArrow", "wait 0.05", "tap S", "wait 0.05");
+            p.Do("wait 0.1", "tap A", "wait 0.05", "tap Space", "wait 0.05", "tap LeftArrow", "wait 0.05", "tap S", "wait 0.05");
             Assert.Null(p.Find("P2Key_A"));
             Assert.Equal(Color.yellow, p.Get<Button>("PlayButton").colors.normalColor);
             Assert.Equal(Color.yellow, p.Get<Button>("P1Key_B").colors.normalColor);

@@ -85,6 +85,10 @@ namespace Tests
             Assert.True(MenuSteps.Menu.languagePanel.activeSelf);
             Assert.False(MenuSteps.Menu.mainMenuPanel.activeSelf);
             Assert.True(p.Get<AudioSource>("ClickSound").isPlaying);
+
+            // A mouse click runs the button's handler once.
+            p.Do("click LanguageBackButton", "wait 0.1", "click PacifyButton", "wait 0.1", "click SelectColorP1_2");
+            Assert.Single(p.Log.Split('\n'), l => l.StartsWith("Player 1 - Colore selezionato"));
         }
 
         [Fact]
@@ -131,6 +135,12 @@ namespace Tests
             p.Start("MenuIniziale");
             Assert.Equal("Qw", PlayerPrefs.GetString("Player1Name"));
             Assert.Equal("Player 2", PlayerPrefs.GetString("Player2Name"));
+
+            // With the virtual keyboard hidden the field takes typed text: X is a letter, Return confirms.
+            p.OpenNames().Do("tap X", "wait 0.1", "send VirtualKeyboard Hide", "tap X", "wait 0.05");
+            Assert.Equal("Q", MenuSteps.NameField);
+            p.Do("tap Return", "wait 0.05");
+            Assert.NotNull(p.Find("Player2Instruction"));
         }
 
         [Fact]
@@ -150,6 +160,12 @@ namespace Tests
             Assert.Equal("QwW ", MenuSteps.NameField);
             p.Do("tap D", "wait 0.3", "tap X", "wait 0.05", "tap W", "wait 0.3", "tap W", "wait 0.3", "tap W", "wait 0.3", "tap X", "wait 0.05");
             Assert.Equal("QwWг", MenuSteps.NameField);
+
+            // Keys pressed as the panel opens, while the field keeps the default limit of zero (none).
+            p.Start("MenuIniziale");
+            p.Do("wait 0.1", "click StartButton", "wait 0.1", "click PacifyButton", "wait 0.1", "click DoneButton",
+                "click Canvas/VirtualKeyboard_UI/Row/Key_", "click Canvas/VirtualKeyboard_UI/SpecialRow/Key_");
+            Assert.Equal("Q ", MenuSteps.NameField);
         }
 
         [Fact]
@@ -196,16 +212,16 @@ namespace Tests
         public void T1_TwoPlayerMenuTypesNamesOnTheOnScreenKeyboardsAndPlays()
         {
             using var p = new Play("TwoPlayerMenu");
-            // A opens P1's keyboard on its last key (A is also P1's left); D wraps to the first.
-            p.Do("wait 0.1", "tap A", "wait 0.05", "tap D", "wait 0.05", "tap Space", "wait 0.05", "tap D", "wait 0.05", "tap Space", "wait 0.05");
+            // A opens P1's keyboard on its first key.
+            p.Do("wait 0.1", "tap A", "wait 0.05", "tap Space", "wait 0.05", "tap D", "wait 0.05", "tap Space", "wait 0.05");
             Assert.Equal("AB", p.Get<InputField>("Player1Input").text);
             p.Do("tap W", "wait 0.05", "tap W", "wait 0.05", "tap Space", "wait 0.05");
             Assert.Null(p.Find("P1Key_A"));
 
-            // P2 likewise opens on OK: two steps left reach Z; right to BACK deletes it; right to OK closes.
-            p.Do("tap LeftArrow", "wait 0.05", "tap LeftArrow", "wait 0.05", "tap LeftArrow", "wait 0.05", "tap X", "wait 0.05");
-            Assert.Equal("Z", p.Get<InputField>("Player2Input").text);
-            p.Do("tap RightArrow", "wait 0.05", "tap X", "wait 0.05", "tap RightArrow", "wait 0.05", "tap X", "wait 0.05");
+            // P2 likewise opens on A; two steps left wrap to BACK, which deletes it; right to OK closes.
+            p.Do("tap LeftArrow", "wait 0.05", "tap X", "wait 0.05");
+            Assert.Equal("A", p.Get<InputField>("Player2Input").text);
+            p.Do("tap LeftArrow", "wait 0.05", "tap LeftArrow", "wait 0.05", "tap X", "wait 0.05", "tap RightArrow", "wait 0.05", "tap X", "wait 0.05");
             Assert.Equal("", p.Get<InputField>("Player2Input").text);
             Assert.Null(p.Find("P2Key_A"));
 
@@ -217,7 +233,7 @@ namespace Tests
         public void X1_SmallScripts()
         {
             using var p = new Play("TwoPlayerMenu");
-            p.Do("wait 0.1", "tap A", "wait 0.05", "tap D", "wait 0.05", "tap Space", "wait 0.05", "down Player1Input", "send Player1Input DeactivateInputField");
+            p.Do("wait 0.1", "tap A", "wait 0.05", "tap Space", "wait 0.05", "down Player1Input", "send Player1Input DeactivateInputField");
             Assert.Equal("A", PlayerPrefs.GetString("Territorio"));
 
             p.Do("click DropdownButton");
