@@ -83,11 +83,11 @@ public class ColorSelectionManager : MonoBehaviour
 
     public void ResetToDefault()
     {
-        Color defaultKeepAlpha = defaultColor;
+        Color opaqueDefault = defaultColor;
         // Alpha forced to 1 so a transparent default in the inspector still yields a visible
         // color.
-        defaultKeepAlpha.a = 1f;
-        selectedColor = defaultKeepAlpha;
+        opaqueDefault.a = 1f;
+        selectedColor = opaqueDefault;
         
         Debug.Log($"Player 1 - Colore resettato a default: {selectedColor}");
     }
@@ -97,9 +97,9 @@ public class ColorSelectionManager : MonoBehaviour
         // Out-of-range indices are ignored and keep the current color.
         if (index < 0 || index >= availableColors.Length) return;
         
-        Color colorKeepingAlpha = availableColors[index];
-        colorKeepingAlpha.a = 1f; // sempre opaco
-        selectedColor = colorKeepingAlpha;
+        Color opaqueColor = availableColors[index];
+        opaqueColor.a = 1f; // sempre opaco
+        selectedColor = opaqueColor;
         
         Debug.Log($"Player 1 - Colore selezionato: {selectedColor}");
     }

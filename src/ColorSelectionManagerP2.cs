@@ -81,10 +81,10 @@ public class ColorSelectionManagerP2 : MonoBehaviour
 
     public void ResetToDefault()
     {
-        Color defaultKeepAlpha = defaultColor;
+        Color opaqueDefault = defaultColor;
         // Forced opaque regardless of the default's alpha.
-        defaultKeepAlpha.a = 1f;
-        selectedColor = defaultKeepAlpha;
+        opaqueDefault.a = 1f;
+        selectedColor = opaqueDefault;
         
         Debug.Log($"Player 2 - Colore resettato a default: {selectedColor}");
     }
@@ -94,9 +94,9 @@ public class ColorSelectionManagerP2 : MonoBehaviour
         // Invalid indices leave the selected color unchanged.
         if (index < 0 || index >= availableColors.Length) return;
         
-        Color colorKeepingAlpha = availableColors[index];
-        colorKeepingAlpha.a = 1f; // sempre opaco
-        selectedColor = colorKeepingAlpha;
+        Color opaqueColor = availableColors[index];
+        opaqueColor.a = 1f; // sempre opaco
+        selectedColor = opaqueColor;
         
         Debug.Log($"Player 2 - Colore selezionato: {selectedColor}");
     }
