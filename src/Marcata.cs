@@ -277,10 +277,10 @@ public class marcata : MonoBehaviour
         }
 
         // Ottiene gli sprite normale e alternativo usando reflection poiché sono privati
-        System.Reflection.FieldInfo spriteNormaleField = typeof(gestoreMappa).GetField("spriteNormale", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        FieldInfo spriteNormaleField = typeof(gestoreMappa).GetField("spriteNormale", BindingFlags.NonPublic | BindingFlags.Instance);
         // The sprite fields are read by name through reflection, so renaming them in gestoreMappa
         // silently yields null here.
-        System.Reflection.FieldInfo spriteAlternativoField = typeof(gestoreMappa).GetField("spriteAlternativo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        FieldInfo spriteAlternativoField = typeof(gestoreMappa).GetField("spriteAlternativo", BindingFlags.NonPublic | BindingFlags.Instance);
 
         // If a field is missing, its sprite stays null and the comparison below matches only a
         // renderer whose sprite is also null.
@@ -417,7 +417,7 @@ public class marcata : MonoBehaviour
                     // Mostra notifica serbatoio vuoto
                     if (indicatoreBonus != null)
                     {
-                        indicatoreBonus.MostraSerbatoioVuoto(gameObject.transform);
+                        indicatoreBonus.MostraSerbatoioVuoto(transform);
                     }
 
                     return;
@@ -447,13 +447,13 @@ public class marcata : MonoBehaviour
                     if (gameTimer != null && currentMacchia != null)
                     {
                         // Calcola quanto è cresciuta la macchia durante la pressione
-                        float scaleAtten = Mathf.Clamp(currentMacchia.transform.localScale.x, 0.05f, 100);
-                        scaleAtten = scaleAtten * 10f;
+                        float liquidoConsumato = Mathf.Clamp(currentMacchia.transform.localScale.x, 0.05f, 100);
+                        liquidoConsumato = liquidoConsumato * 10f;
 
-                        float livelloDaSottrarre = livelloLiquidoAttuale - scaleAtten;
+                        float livelloDaSottrarre = livelloLiquidoAttuale - liquidoConsumato;
 
                         SetLivelloLiquido(livelloDaSottrarre);
-                        Debug.Log($"Player {playerIndex} - Consumo liquido alla fine pressione: " + scaleAtten.ToString());
+                        Debug.Log($"Player {playerIndex} - Consumo liquido alla fine pressione: " + liquidoConsumato.ToString());
                     }
                     currentMacchia = null;
 
@@ -475,11 +475,11 @@ public class marcata : MonoBehaviour
             {
                 // Half the scale is treated as the radius: raggioMassimo 100 caps the scale at
                 // 200.
-                float graduallyIncreasingValue = currentMacchia.transform.localScale.x / 2f;
-                if (graduallyIncreasingValue < raggioMassimo)
+                float raggioCorrente = currentMacchia.transform.localScale.x / 2f;
+                if (raggioCorrente < raggioMassimo)
                 {
                     // Considera la dimensione iniziale della macchia e crescila gradualmente
-                    float increaseModifier = velocitaEspansione / (1 + (graduallyIncreasingValue * 0.02f));
+                    float increaseModifier = velocitaEspansione / (1 + (raggioCorrente * 0.02f));
                     currentMacchia.transform.localScale += Vector3.one * increaseModifier * Time.deltaTime;
                 }
                 else
@@ -585,7 +585,7 @@ public class marcata : MonoBehaviour
     {
         // --- Calcolo del raggio effettivo della macchia ---
         // Il raggio effettivo considera anche la dimensione del cerchio giallo
-        float raggioMacchia = (scala.x + Vector3.one.x * 0.8f) / 2f;
+        float raggioMacchia = (scala.x + 0.8f) / 2f;
 
         // Verifica raggio minimo solo per la macchia (non il cerchio)
         if (raggioMacchia < raggioMinimoPunteggio)
@@ -621,9 +621,9 @@ public class marcata : MonoBehaviour
 
         // --- Calcolo punteggio bilanciato ---
         // Formula che combina lineare e circolare per bilanciare le macchie piccole
-        float puntegioLineare = (raggioMacchia * 2f) * coefficienteLineare;
-        float puntegioCircolare = areaMacchia * (1f - coefficienteLineare);
-        float areaBase = puntegioLineare + puntegioCircolare;
+        float punteggioLineare = (raggioMacchia * 2f) * coefficienteLineare;
+        float punteggioCircolare = areaMacchia * (1f - coefficienteLineare);
+        float areaBase = punteggioLineare + punteggioCircolare;
 
         // --- Bonus per macchie piccole rapide ---
         float bonusMacchiePiccole = 0f;
@@ -841,7 +841,7 @@ public class marcata : MonoBehaviour
         if (macchieAvversario == null || macchieAvversario.Count == 0) return 0f;
 
         float puntiConquistati = 0f;
-        List<int> macchieParziaConquistate = new List<int>(); // Traccia macchie parzialmente conquistate
+        List<int> macchieConquistate = new List<int>(); // Traccia macchie parzialmente conquistate
 
         // Controlla sovrapposizione con ogni macchia dell'avversario
         for (int i = 0; i < macchieAvversario.Count; i++)
@@ -878,7 +878,7 @@ public class marcata : MonoBehaviour
 
                     avversario.SottraiPunti(puntiDaSottrarreAvversario);
                     puntiConquistati += macchiaAvv.areaNetta;
-                    macchieParziaConquistate.Add(i); // Traccia macchie conquistate anche parzialmente
+                    macchieConquistate.Add(i); // Traccia macchie conquistate anche parzialmente
 
                     if (mostraLogConquista)
                     {
@@ -891,7 +891,7 @@ public class marcata : MonoBehaviour
         }
 
         // Marca come conquistate le macchie colpite dopo il ciclo
-        foreach (int index in macchieParziaConquistate)
+        foreach (int index in macchieConquistate)
         {
             macchieAvversario[index].conquistata = true;
         }
