@@ -184,7 +184,7 @@ public class CalcoloVincitore : MonoBehaviour
         return tuttiCompletati;
     }
     
-    public bool PLayerCompletatoLeaderboard(int playerIndex)
+    public bool PlayerCompletatoLeaderboard(int playerIndex)
     {
         return playerIndex >= 0 && playerIndex < stepLeaderboardCompletato.Length && 
                stepLeaderboardCompletato[playerIndex];

@@ -4,7 +4,7 @@ using UnityEngine;
 public class gestoreMappa : MonoBehaviour
 {
     private SpriteRenderer sr;
-    private UnityEngine.AudioSource audioSource;
+    private AudioSource audioSource;
 
     [SerializeField] private Sprite spriteNormale;
     [SerializeField] private Sprite spriteAlternativo;
@@ -20,11 +20,11 @@ public class gestoreMappa : MonoBehaviour
     private void Awake()
     {
         sr = GetComponent<SpriteRenderer>();
-        audioSource = GetComponent<UnityEngine.AudioSource>();
+        audioSource = GetComponent<AudioSource>();
         if (audioSource == null)
         {
             // Adds an AudioSource when none is present, so the scene does not need one set up.
-            audioSource = gameObject.AddComponent<UnityEngine.AudioSource>();
+            audioSource = gameObject.AddComponent<AudioSource>();
         }
         audioSource.playOnAwake = false;
         audioSource.loop = false;

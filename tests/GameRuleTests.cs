@@ -207,8 +207,8 @@ namespace Tests
 
             winner.RegistraStepLeaderboardCompletato(0);
             Assert.False(winner.TuttiHannoConfermatoLeaderboard());
-            Assert.True(winner.PLayerCompletatoLeaderboard(0));
-            Assert.False(winner.PLayerCompletatoLeaderboard(5));
+            Assert.True(winner.PlayerCompletatoLeaderboard(0));
+            Assert.False(winner.PlayerCompletatoLeaderboard(5));
             winner.RegistraStepLeaderboardCompletato(1);
             Assert.True(winner.TuttiHannoConfermatoLeaderboard());
         }
@@ -245,7 +245,7 @@ namespace Tests
             Assert.Equal(Color.white.ToString(), p.Row("P2", 3, "Nome").color.ToString());
             p.Do("tap Space", "wait 0.05");
             Assert.Null(p.Find("CanvasUI/HudP2/LeaderboardP2/PanelP2"));
-            Assert.True(CalcoloVincitore.instance.PLayerCompletatoLeaderboard(1));
+            Assert.True(CalcoloVincitore.instance.PlayerCompletatoLeaderboard(1));
         }
     }
 }
