@@ -211,7 +211,7 @@ public class SelectNameManager : MonoBehaviour
 
         if (currentState == InputState.WaitingForPlayer1)
         {
-            // STEP 1: Save Player 1 name
+            // Save Player 1 name
             player1Name = string.IsNullOrEmpty(currentInput) ? defaultPlayer1Name : currentInput;
 
             // Setting up player 2 only moves on to the next step; CompleteNameEntry runs after the
@@ -220,7 +220,7 @@ public class SelectNameManager : MonoBehaviour
         }
         else if (currentState == InputState.WaitingForPlayer2)
         {
-            // STEP 3: Save Player 2 name and complete
+            // Save Player 2 name and complete
             player2Name = string.IsNullOrEmpty(currentInput) ? defaultPlayer2Name : currentInput;
             CompleteNameEntry();
         }

@@ -281,7 +281,7 @@ public class player2Ctrl : MonoBehaviour
         }
     }
 
-    // Metodo chiamabile dallo SpeedController per invertire comandi
+    // Metodo chiamato da gestoreMappa per invertire comandi
     public void ImpostaControlliInvertiti(bool invertiti)
     {
         controlliInvertiti = invertiti;
