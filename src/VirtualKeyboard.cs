@@ -613,20 +613,18 @@ public class VirtualKeyboard : MonoBehaviour
                 {
                     if (currentLang == langModeIndex)
                     {
-                        string[] sel;
                         if (!capsLockActive)
                         {
-                            if (rowIndex == 0) sel = cyrillicLowerRow1;
-                            else if (rowIndex == 1) sel = cyrillicLowerRow2;
-                            else sel = cyrillicLowerRow3;
+                            if (rowIndex == 0) chars = cyrillicLowerRow1;
+                            else if (rowIndex == 1) chars = cyrillicLowerRow2;
+                            else chars = cyrillicLowerRow3;
                         }
                         else
                         {
-                            if (rowIndex == 0) sel = cyrillicUpperRow1;
-                            else if (rowIndex == 1) sel = cyrillicUpperRow2;
-                            else sel = cyrillicUpperRow3;
+                            if (rowIndex == 0) chars = cyrillicUpperRow1;
+                            else if (rowIndex == 1) chars = cyrillicUpperRow2;
+                            else chars = cyrillicUpperRow3;
                         }
-                        chars = sel;
                     }
                     currentLang++;
                 }
@@ -635,20 +633,18 @@ public class VirtualKeyboard : MonoBehaviour
                 {
                     if (currentLang == langModeIndex)
                     {
-                        string[] sel;
                         if (!capsLockActive)
                         {
-                            if (rowIndex == 0) sel = greekLowerRow1;
-                            else if (rowIndex == 1) sel = greekLowerRow2;
-                            else sel = greekLowerRow3;
+                            if (rowIndex == 0) chars = greekLowerRow1;
+                            else if (rowIndex == 1) chars = greekLowerRow2;
+                            else chars = greekLowerRow3;
                         }
                         else
                         {
-                            if (rowIndex == 0) sel = greekUpperRow1;
-                            else if (rowIndex == 1) sel = greekUpperRow2;
-                            else sel = greekUpperRow3;
+                            if (rowIndex == 0) chars = greekUpperRow1;
+                            else if (rowIndex == 1) chars = greekUpperRow2;
+                            else chars = greekUpperRow3;
                         }
-                        chars = sel;
                     }
                     currentLang++;
                 }
@@ -657,11 +653,9 @@ public class VirtualKeyboard : MonoBehaviour
                 {
                     if (currentLang == langModeIndex)
                     {
-                        string[] sel;
-                        if (rowIndex == 0) sel = hiraganaRow1;
-                        else if (rowIndex == 1) sel = hiraganaRow2;
-                        else sel = hiraganaRow3;
-                        chars = sel;
+                        if (rowIndex == 0) chars = hiraganaRow1;
+                        else if (rowIndex == 1) chars = hiraganaRow2;
+                        else chars = hiraganaRow3;
                     }
                     currentLang++;
                 }
@@ -670,11 +664,9 @@ public class VirtualKeyboard : MonoBehaviour
                 {
                     if (currentLang == langModeIndex)
                     {
-                        string[] sel;
-                        if (rowIndex == 0) sel = hangulRow1;
-                        else if (rowIndex == 1) sel = hangulRow2;
-                        else sel = hangulRow3;
-                        chars = sel;
+                        if (rowIndex == 0) chars = hangulRow1;
+                        else if (rowIndex == 1) chars = hangulRow2;
+                        else chars = hangulRow3;
                     }
                     currentLang++;
                 }
@@ -683,11 +675,9 @@ public class VirtualKeyboard : MonoBehaviour
                 {
                     if (currentLang == langModeIndex)
                     {
-                        string[] sel;
-                        if (rowIndex == 0) sel = arabicRow1;
-                        else if (rowIndex == 1) sel = arabicRow2;
-                        else sel = arabicRow3;
-                        chars = sel;
+                        if (rowIndex == 0) chars = arabicRow1;
+                        else if (rowIndex == 1) chars = arabicRow2;
+                        else chars = arabicRow3;
                     }
                     currentLang++;
                 }
@@ -696,11 +686,9 @@ public class VirtualKeyboard : MonoBehaviour
                 {
                     if (currentLang == langModeIndex)
                     {
-                        string[] sel;
-                        if (rowIndex == 0) sel = chineseRow1;
-                        else if (rowIndex == 1) sel = chineseRow2;
-                        else sel = chineseRow3;
-                        chars = sel;
+                        if (rowIndex == 0) chars = chineseRow1;
+                        else if (rowIndex == 1) chars = chineseRow2;
+                        else chars = chineseRow3;
                     }
                     currentLang++;
                 }
