@@ -177,14 +177,10 @@ public class SelectNameManager : MonoBehaviour
 
         bool confirmPressed = false;
 
-        if (currentState == InputState.WaitingForPlayer1)
+        if (currentState == InputState.WaitingForPlayer1 || currentState == InputState.WaitingForPlayer2)
         {
             // Without the virtual keyboard the field takes typed text, so X and Space are part of
             // the name; Return and keypad Enter confirm for both players.
-            confirmPressed = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
-        }
-        else if (currentState == InputState.WaitingForPlayer2)
-        {
             confirmPressed = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
         }
 
